@@ -436,9 +436,9 @@ namespace Alvotro
         public double Skalierung1 { get; set; }
         public double Skalierung2 { get; set; }
         public double Skalierung3 { get; set; }
-        public double Position1 { get; set; } //Pos1 = skalierung1 * decount - Offset1
-        public double Position2 { get; set; } //Pos2 = skalierung2 * count
-        public double Position3 { get; set; }
+        public double Position1 { get { return Pos1; } set { Pos1 = value; } } //Pos1 = skalierung1 * decount - Offset1
+        public double Position2 { get { return Pos2; } set { Pos2 = value; } } //Pos2 = skalierung2 * count
+        public double Position3 { get { return Pos3; } set { Pos3 = value; } }
         public double Offset1 { get; set; }
         public bool fineinterpol1 { get; set; }
         public bool fineinterpol2 { get; set; }
@@ -507,9 +507,7 @@ namespace Alvotro
         public string LeseCounterEx() //Aufruf von MessenDLI
         {
             WerteAnfragen();
-            // Returns "0" where LeseCounter returns "OK", so callers comparing against "OK" see
-            // this as a failure.
-            return "0";
+            return "OK";
         }
 
         public byte LeseIODirekt() //Digital I und O lesen
@@ -520,12 +518,12 @@ namespace Alvotro
 
         public string LeseSinusCosinus(int Kanal)
         {
-            return "0";
+            return "OK";
         }
 
         public string ResetCH3()
         {
-            return "0";
+            return "OK";
         }
     }
 
