@@ -232,9 +232,8 @@ namespace Alvotro
                 // place.
                 int oldcounter = _Counter[0].Counter; //vorherigen Counter sichern
 
-                // Only _Counter[0] is passed by ref, so only channel 0 is refreshed here;
-                // _Counter[1] and _Counter[2] keep whatever values they already hold when
-                // Position2 and Position3 are computed.
+                // Only _Counter[0] is passed by ref, as the start of the array; the driver fills
+                // one entry per channel, so _Counter[1] and _Counter[2] are refreshed too.
                 DoIncRead(_IncHdl, ref _Counter[0]);
 
                 // Overflow check by sign flip: a jump from non-negative to above 2000000000 means
