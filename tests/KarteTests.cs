@@ -100,11 +100,7 @@ namespace Alvotro.Tests
 
             Assert.Equal(0xA5, alvotro.DigitalIO);
             Assert.Equal(0xA5, alvotro.LeseIODirekt());
-        }
-
-        [Fact]
-        public void DigitalIO_VorInitialisieren_WirftFehler()
-        {
+            // Vor Initialisieren: Treiberfehler mit dem Null-Handle
             Exception ex = Assert.Throws<Exception>(() => new Alvotro().DigitalIO);
             Assert.Equal("Fehler bei I/O lesen", ex.Message);
         }
@@ -121,13 +117,6 @@ namespace Alvotro.Tests
 
             Assert.True(amplitude > 0);
             Assert.Equal(new[] { 0.0, -amplitude, 1025.0 }, new[] { alvotro.Position1, alvotro.Position2, alvotro.Position3 });
-        }
-
-        [Fact]
-        public void LeseSinusCosinus_KanalAusserhalb_LiefertFehlertext()
-        {
-            Alvotro alvotro = Initialisiert();
-
             Assert.Contains("IndexOutOfRangeException", alvotro.LeseSinusCosinus(3));
         }
 
