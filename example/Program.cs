@@ -20,8 +20,8 @@ namespace Alvotro.Beispiel
                 Console.WriteLine("Initialisieren: " + simu.Initialisieren());
                 for (int i = 0; i < 3; i++)
                 {
+                    if (i > 0) Thread.Sleep(1000);
                     Console.WriteLine("LeseCounter: " + simu.LeseCounter());
-                    Thread.Sleep(1000);
                 }
                 return;
             }

@@ -25,7 +25,7 @@ namespace Alvotro.Tests
                 werte = null;
                 Assert.Equal("OK", lesen());
                 Assert.True(IstSprungwert(werte[0]) && IstSprungwert(werte[1]));
-                Assert.Equal(new[] { werte[0], werte[1], werte[2] }, new[] { alvotro.Position1, alvotro.Position2, alvotro.Position3 });
+                Assert.Equal(werte, new[] { alvotro.Position1, alvotro.Position2, alvotro.Position3 });
             }
             Assert.Equal("OK", alvotro.LeseSinusCosinus(0));
             Assert.Equal("OK", alvotro.ResetCH3());
