@@ -184,15 +184,15 @@ namespace Alvotro
 
                 if (fineinterpol1)
                 {
-                    // Konfig 3 is used when fine interpolation is on, 0b01 when it is off. The
-                    // return value of each DoIncKonfig call is overwritten, so only the final
-                    // WriteIO result is reported.
+                    // Konfig 3 is used when fine interpolation is on, 0b01 when it is off. A
+                    // nonzero code of a DoIncKonfig call is returned as text.
                     ret = DoIncKonfig(_IncHdl, 0, 3);
                 }
                 else
                 {
                     ret = DoIncKonfig(_IncHdl, 0, 0b01); //Spiegeln nicht vergessen wenn neu aufgesetzt wird
                 }
+                if (ret != 0) return ret.ToString();
 
                 if (fineinterpol2)
                 {
@@ -202,6 +202,7 @@ namespace Alvotro
                 {
                     ret = DoIncKonfig(_IncHdl, 1, 0b01); //Spiegeln nicht vergessen wenn neu aufgesetzt wird
                 }
+                if (ret != 0) return ret.ToString();
 
                 if (fineinterpol3)
                 {
@@ -211,6 +212,7 @@ namespace Alvotro
                 {
                     ret = DoIncKonfig(_IncHdl, 2, 0b01); //Spiegeln nicht vergessen wenn neu aufgesetzt wird
                 }
+                if (ret != 0) return ret.ToString();
 
                 // Clears all digital outputs of module 0 after opening.
                 ret = DoIncWriteIO(_IncHdl, 0, 0);
@@ -234,17 +236,19 @@ namespace Alvotro
 
                 // Only _Counter[0] is passed by ref, as the start of the array; the driver fills
                 // one entry per channel, so _Counter[1] and _Counter[2] are refreshed too.
-                DoIncRead(_IncHdl, ref _Counter[0]);
+                // A nonzero driver code is returned as text, and no position is computed.
+                UInt32 ret = DoIncRead(_IncHdl, ref _Counter[0]);
+                if (ret != 0) return ret.ToString();
 
-                // Overflow check by sign flip: a jump from non-negative to above 2000000000 means
-                // the 32-bit counter ran below zero and wrapped, and the reverse case below means
-                // it ran past int.MaxValue. Only channel 0 is checked, and the previous value
+                // Overflow check by sign flip: a jump from negative to above 2000000000 means
+                // the 32-bit counter ran below int.MinValue and wrapped, and the reverse case below
+                // means it ran past int.MaxValue. Only channel 0 is checked, and the previous value
                 // comes from the last read, so the first read after start compares against 0.
-                if (_Counter[0].Counter > 2000000000 && oldcounter > -1)
+                if (_Counter[0].Counter > 2000000000 && oldcounter < 0)
                 {
                     throw (new Exception("negativer Zaehlerueberlauf"));
                 }
-                else if (oldcounter > 2000000000 && _Counter[0].Counter > -1)
+                else if (oldcounter > 2000000000 && _Counter[0].Counter < 0)
                 {
                     throw (new Exception("positiver Zaehlerueberlauf"));
                 }
@@ -306,13 +310,14 @@ namespace Alvotro
                 
                 // Same pattern as LeseCounter, but it uses the extended struct; only _CounterEx[0]
                 // is passed by ref.
-                DoIncReadEx(_IncHdl, ref _CounterEx[0]);
+                UInt32 ret = DoIncReadEx(_IncHdl, ref _CounterEx[0]);
+                if (ret != 0) return ret.ToString();
 
-                if (_CounterEx[0].Counter > 2000000000 && oldcounter > -1)
+                if (_CounterEx[0].Counter > 2000000000 && oldcounter < 0)
                 {
                     throw (new Exception("negativer Zaehlerueberlauf"));
                 }
-                else if (oldcounter > 2000000000 && _CounterEx[0].Counter > -1)
+                else if (oldcounter > 2000000000 && _CounterEx[0].Counter < 0)
                 {
                     throw (new Exception("positiver Zaehlerueberlauf"));
                 }
@@ -374,7 +379,8 @@ namespace Alvotro
                 // Kanal indexes the array without a range check, so a value outside 0..2 throws,
                 // and the exception is returned as text. The positions are reused here for raw
                 // sine, cosine and counter values, not degrees.
-                DoIncReadEx(_IncHdl, ref _CounterEx[0]);
+                UInt32 ret = DoIncReadEx(_IncHdl, ref _CounterEx[0]);
+                if (ret != 0) return ret.ToString();
 
                 Position1 = _CounterEx[Kanal].Sine;
                 Position2 = _CounterEx[Kanal].Cosine;
@@ -392,11 +398,14 @@ namespace Alvotro
         {
             try
             {
-                DoIncSet(_IncHdl, 0, 0);
-                DoIncSet(_IncHdl, 1, 0);
-                DoIncSet(_IncHdl, 2, 0);
-                // After any counter reset, ReferenzAlle is cleared so the axes count as
-                // unreferenced.
+                // A nonzero code of a DoIncSet call is returned as text. After the counter
+                // reset, ReferenzAlle is cleared so the axes count as unreferenced.
+                UInt32 ret = DoIncSet(_IncHdl, 0, 0);
+                if (ret != 0) return ret.ToString();
+                ret = DoIncSet(_IncHdl, 1, 0);
+                if (ret != 0) return ret.ToString();
+                ret = DoIncSet(_IncHdl, 2, 0);
+                if (ret != 0) return ret.ToString();
                 ReferenzAlle = false;
 
                 return "OK";
@@ -411,7 +420,8 @@ namespace Alvotro
         {
             try
             {
-                DoIncSet(_IncHdl, 2, 0);
+                UInt32 ret = DoIncSet(_IncHdl, 2, 0);
+                if (ret != 0) return ret.ToString();
                 ReferenzAlle = false;
 
                 return "OK";

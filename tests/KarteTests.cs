@@ -58,6 +58,8 @@ namespace Alvotro.Tests
             Assert.Equal(1, werte[1], 9);
             Assert.Equal(0, werte[2], 9);
             Assert.Equal(werte, new[] { alvotro.Position1, alvotro.Position2, alvotro.Position3 });
+            // Vor Initialisieren: der Treibercode des Null-Handles als Text
+            Assert.Equal("1", Lesen(new Alvotro(), erweitert));
         }
 
         [Theory]
@@ -81,13 +83,13 @@ namespace Alvotro.Tests
         public void LeseCounter_MeldetZaehlerueberlauf(bool erweitert)
         {
             Alvotro alvotro = Initialisiert();
-            Karte(0, 0, 0);
+            Karte(-2100000000, 0, 0);
             Assert.Equal("OK", Lesen(alvotro, erweitert));
 
             Karte(2100000000, 0, 0);
             Assert.Contains("negativer Zaehlerueberlauf", Lesen(alvotro, erweitert));
 
-            Karte(5, 0, 0);
+            Karte(-2100000000, 0, 0);
             Assert.Contains("positiver Zaehlerueberlauf", Lesen(alvotro, erweitert));
         }
 
@@ -118,6 +120,7 @@ namespace Alvotro.Tests
             Assert.True(amplitude > 0);
             Assert.Equal(new[] { 0.0, -amplitude, 1025.0 }, new[] { alvotro.Position1, alvotro.Position2, alvotro.Position3 });
             Assert.Contains("IndexOutOfRangeException", alvotro.LeseSinusCosinus(3));
+            Assert.Equal("1", new Alvotro().LeseSinusCosinus(0));
         }
 
         [Fact]
