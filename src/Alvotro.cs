@@ -79,7 +79,7 @@ namespace Alvotro
             }
             set
             {
-                skalierung1 = 360.0 / (double)value / 50.0;
+                skalierung1 = 360.0 / value / 50.0;
             }
         }
         public double Skalierung1
@@ -97,7 +97,7 @@ namespace Alvotro
             }
             set
             {
-                skalierung2 = 360.0 / (double)value / 50.0;
+                skalierung2 = 360.0 / value / 50.0;
             }
         }
         public double Skalierung2
@@ -114,7 +114,7 @@ namespace Alvotro
             }
             set
             {
-                skalierung3 = 360.0 / (double)value / 50.0;
+                skalierung3 = 360.0 / value / 50.0;
             }
         }
         public double Skalierung3
